@@ -1,0 +1,9 @@
+namespace PelroVia.MilestoneAPE.Plugin.Configurations
+{
+    public abstract class NullItem
+    {
+        protected NullItem()
+        {
+        }
+    }
+}

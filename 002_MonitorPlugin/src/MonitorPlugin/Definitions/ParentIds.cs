@@ -1,0 +1,5 @@
+namespace PelroVia.MilestoneAPE.Plugin.Definitions {
+    internal static class ParentId {
+        internal const string Empty = "";
+    }
+}

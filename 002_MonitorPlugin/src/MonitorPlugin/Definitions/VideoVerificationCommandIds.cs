@@ -1,0 +1,6 @@
+namespace PelroVia.MilestoneAPE.Plugin.Definitions {
+    internal static class VideoVerificationCommandId {
+        internal const string GrantAccess = "GrantAccess";
+        internal const string DenyAccess = "DenyAccess";
+    }
+}

@@ -1,0 +1,3 @@
+namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders {
+    public delegate void WorkDoneHandler(int workAmount, string workDescription);
+}

@@ -1,0 +1,5 @@
+using System;
+
+namespace PelroVia.MilestoneAPE.Plugin.Managers {
+    public delegate void AccessControllerConnectedStateChange(Uri uri, bool connected);
+}

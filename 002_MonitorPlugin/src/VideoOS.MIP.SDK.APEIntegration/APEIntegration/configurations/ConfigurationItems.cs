@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using PelroVia.MilestoneAPE.Plugin.Definitions;
+using PelroVia.MilestoneAPE.Plugin.Properties;
+using VideoOS.Platform.AccessControl;
+using VideoOS.Platform.AccessControl.Plugin;
+
+namespace PelroVia.MilestoneAPE.Plugin.Configurations
+{
+    public abstract class ConfigurationItem<TParent, TChild> : ConfigurationItem
+    {
+        public TParent Parent { get; set; }
+
+        public List<TChild> Children { get; set; }
+
+        protected ConfigurationItem(string id, string name, TParent parent)
+            : base(id, name)
+        {
+            Parent = parent;
+            Children = new List<TChild>();
+        }
+    }
+
+    public class AccessPointItem : ConfigurationItem<DoorItem, object>
+    {
+        public int ReaderNo { get; set; }
+
+        public AccessPointItem(string id, string name, int readerNo, DoorItem parent)
+            : base(id, name, parent)
+        {
+            ReaderNo = readerNo;
+        }
+
+        public override ACState Status
+        {
+            get
+            {
+                if (Parent == null || Parent.State == DoorItem.DoorState.Unknown)
+                {
+                    return new ACState(Id, new[] { "ReaderOffline" }, ACBuiltInIconKeys.AccessPoint, ACProperties.Empty);
+                }
+
+                return new ACState(Id, new[] { "ReaderOnline" }, ACBuiltInIconKeys.AccessPoint, ACProperties.Empty);
+            }
+        }
+    }
+
+    public class DoorControllerItem : ConfigurationItem<ServerItem, DoorItem>
+    {
+        public bool Connected { get; set; }
+        public int LacNo { get; set; }
+
+        public override ACState Status
+        {
+            get
+            {
+                return Connected
+                    ? new ACState(Id, new[] { "DoorControllerConnected" }, ACBuiltInIconKeys.ControllerConnected, null)
+                    : new ACState(Id, new[] { "DoorControllerConnectionFailed" }, ACBuiltInIconKeys.ControllerDisconnected, null);
+            }
+        }
+
+        public DoorControllerItem(string id, string name, int lacNo, ServerItem parent)
+            : base(id, name, parent)
+        {
+            Connected = false;
+            LacNo = lacNo;
+        }
+    }
+
+    public class DoorItem : ConfigurationItem<DoorControllerItem, AccessPointItem>
+    {
+        public enum DoorState
+        {
+            Unknown,
+            Opened,
+            Closed,
+            ForcedOpen,
+            OpenedTooLong,
+            PermanentOpen,
+            PermanentLocked
+        }
+
+        public DoorState State { get; set; }
+        public int DoorNo { get; set; }
+
+        public override ACState Status
+        {
+            get { return GetCurrentState(); }
+        }
+
+        public DoorItem(string id, string name, int doorNo, DoorControllerItem parent)
+            : base(id, name, parent)
+        {
+            State = DoorState.Unknown;
+            DoorNo = doorNo;
+        }
+
+        private ACState GetCurrentState()
+        {
+            string iconKey;
+            var stateType = new List<string>();
+
+            switch (State)
+            {
+                case DoorState.Opened:
+                    stateType.Add("DoorOpen");
+                    iconKey = ACBuiltInIconKeys.DoorOpen;
+                    break;
+                case DoorState.Closed:
+                    stateType.Add("DoorClosed");
+                    iconKey = ACBuiltInIconKeys.DoorClosed;
+                    break;
+                case DoorState.ForcedOpen:
+                    stateType.Add("DoorForcedOpen");
+                    iconKey = ACBuiltInIconKeys.DoorOpenLocked;
+                    break;
+                case DoorState.OpenedTooLong:
+                    stateType.Add("DoorOpenedTooLong");
+                    iconKey = ACBuiltInIconKeys.DoorOpen;
+                    break;
+                case DoorState.PermanentOpen:
+                    stateType.Add("DoorPermanentOpen");
+                    iconKey = ACBuiltInIconKeys.DoorOpen;
+                    break;
+                case DoorState.PermanentLocked:
+                    stateType.Add("DoorPermanentLocked");
+                    iconKey = ACBuiltInIconKeys.DoorClosedLocked;
+                    break;
+                default:
+                    stateType.Add("DoorUnknown");
+                    iconKey = ACBuiltInIconKeys.DoorUnknown;
+                    break;
+            }
+
+            return new ACState(Id, stateType, iconKey, ACProperties.Empty);
+        }
+    }
+
+    public class ServerItem : ConfigurationItem<object, DoorControllerItem>
+    {
+        public bool Connected { get; set; }
+
+        public override ACState Status
+        {
+            get
+            {
+                return Connected
+                    ? new ACState(Id,
+                        new[]
+                        {
+                            "ServerConnected"
+                        },
+                        ACBuiltInIconKeys.ServerConnected,
+                        new[]
+                        {
+                            new ACProperty(TypeCategories.ACBuiltInStateProperties.ServerStatusConnectionMessage,
+                                Resources.StateServerConnected)
+                        })
+                    : new ACState(Id,
+                        new[]
+                        {
+                            "ServerConnectionFailed"
+                        },
+                        ACBuiltInIconKeys.ServerDisconnected,
+                        new[]
+                        {
+                            new ACProperty(TypeCategories.ACBuiltInStateProperties.ServerStatusConnectionMessage,
+                                Resources.StateServerNotConnected)
+                        });
+            }
+        }
+
+        public ServerItem(string id, string name)
+            : base(id, name, null)
+        {
+        }
+    }
+}
