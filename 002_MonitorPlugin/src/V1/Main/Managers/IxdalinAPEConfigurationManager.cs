@@ -114,7 +114,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         {
             WriteConfiguration(configuration);
 
-            if (m_System.ConnectionManager.ConnectionState == ConnectionState.Disconnected)
+            if (m_System.ConnectionManager.ConnectionState == ConnectionState.NotConnected)
             {
                 return;
             }

@@ -6,6 +6,21 @@ using VideoOS.Platform.AccessControl.Plugin;
 
 namespace PelroVia.MilestoneAPE.Plugin.Configurations
 {
+    public abstract class ConfigurationItem
+    {
+        public string Id { get; private set; }
+
+        public string Name { get; private set; }
+
+        public abstract ACState Status { get; }
+
+        protected ConfigurationItem(string id, string name)
+        {
+            Id = id;
+            Name = name;
+        }
+    }
+
     public abstract class ConfigurationItem<TParent, TChild> : ConfigurationItem
     {
         public TParent Parent { get; set; }

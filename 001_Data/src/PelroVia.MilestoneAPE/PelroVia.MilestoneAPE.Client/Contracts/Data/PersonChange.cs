@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace PelroVia.MilestoneAPE.Client.Contracts.Data
+{
+    [DataContract]
+    public class PersonChange
+    {
+        [DataMember]
+        public int PersonId { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace PelroVia.MilestoneAPE.Client.Contracts.Data
+{
+    [DataContract]
+    public enum ViVAccessDirection
+    {
+        [EnumMember]
+        Enter,
+
+        [EnumMember]
+        Exit
+    }
+}
