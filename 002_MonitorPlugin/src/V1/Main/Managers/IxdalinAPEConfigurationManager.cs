@@ -290,6 +290,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 var items = configProvider.GetACElements(connection, cancellationToken);
                 acElements.AddRange(items.Where(e => e != null));
             }
+            cancellationToken.ThrowIfCancellationRequested();
 
             // Let's not be too eager, just in case the FireFetchConfigurationStatusChanged comes too quickly.
             Thread.Sleep(500);
