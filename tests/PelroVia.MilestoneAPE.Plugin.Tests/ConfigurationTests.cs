@@ -59,7 +59,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Tests
 
             using (var site = new Site(null))
             {
-                var canceled = site.Fetch(() => site.System.ConfigurationManager.CancelFetchConfiguration()).Last();
+                var canceled = site.Fetch(() =>
+                {
+                    site.WaitFor(() => site.FetchSteps.Any());
+                    site.System.ConfigurationManager.CancelFetchConfiguration();
+                }).Last();
                 Assert.Null(canceled.Configuration);
                 Assert.Equal("Configuration was terminated.", canceled.ErrorMessage);
             }

@@ -98,6 +98,8 @@ namespace PelroVia.MilestoneAPE.Plugin.Tests
 
         public List<ACCredentialHolder> Holders => Copy(m_Holders);
 
+        public List<ACFetchConfigurationStatusChangedEventArgs> FetchSteps => Copy(m_FetchSteps);
+
         public string ServerId => Configuration.ACServer.Id;
 
         /// <summary>
@@ -107,8 +109,8 @@ namespace PelroVia.MilestoneAPE.Plugin.Tests
         {
             System.ConfigurationManager.StartFetchConfiguration();
             whileFetching?.Invoke();
-            WaitFor(() => Copy(m_FetchSteps).Any(e => e.Configuration != null || e.ErrorMessage != null));
-            return Copy(m_FetchSteps);
+            WaitFor(() => FetchSteps.Any(e => e.Configuration != null || e.ErrorMessage != null));
+            return FetchSteps;
         }
 
         /// <summary>
