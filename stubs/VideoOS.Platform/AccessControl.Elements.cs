@@ -77,10 +77,7 @@ namespace VideoOS.Platform.AccessControl.Elements
                             IEnumerable<string> stateTypeIds, IEnumerable<string> commandTypeIds, IEnumerable<string> eventTypeIds)
             : base(name, displayName)
         {
-            EventTypeIds = eventTypeIds.ToList();
         }
-
-        public IEnumerable<string> EventTypeIds { get; private set; }
     }
 
     public class ACUnitType : ACElement

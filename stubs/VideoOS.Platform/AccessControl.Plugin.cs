@@ -248,14 +248,11 @@ namespace VideoOS.Platform.AccessControl.Plugin
         {
             SourceId = sourceId;
             StateTypeIds = stateTypeIds.ToList();
-            Properties = (properties ?? new ACProperty[0]).ToList();
         }
 
         public string SourceId { get; private set; }
 
         public IEnumerable<string> StateTypeIds { get; private set; }
-
-        public IEnumerable<ACProperty> Properties { get; private set; }
     }
 
     public class ACEvent
