@@ -113,7 +113,10 @@ namespace PluginHost
                 }
             }
 
-            s_System.ConnectionManager.Disconnect();
+            if (s_Configuration != null)
+            {
+                s_System.ConnectionManager.Disconnect();
+            }
             s_System.Close();
             plugin.Close();
             definition.Close();

@@ -131,10 +131,7 @@ namespace ApeServer
             Log($"StartEventNotification({address})");
             lock (m_Lock)
             {
-                if (!m_Clients.ContainsKey(address))
-                {
-                    throw new FaultException($"Client {address} is not registered");
-                }
+                CheckRegistered(address);
                 m_Notified.Add(address);
             }
         }
@@ -144,10 +141,7 @@ namespace ApeServer
             Log($"RenewSubscription({address}, {port})");
             lock (m_Lock)
             {
-                if (!m_Clients.ContainsKey(address))
-                {
-                    throw new FaultException($"Client {address} is not registered");
-                }
+                CheckRegistered(address);
             }
         }
 
@@ -431,6 +425,14 @@ namespace ApeServer
                     factory.Abort();
                     Log($"Failed to notify {client.Key}:{client.Value}: {ex.Message}");
                 }
+            }
+        }
+
+        private void CheckRegistered(string address)
+        {
+            if (!m_Clients.ContainsKey(address))
+            {
+                throw new FaultException($"Client {address} is not registered");
             }
         }
 

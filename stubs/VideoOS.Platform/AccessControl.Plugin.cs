@@ -136,10 +136,10 @@ namespace VideoOS.Platform.AccessControl.Plugin
 
     public class ACConfiguration
     {
-        private ACConfiguration(DateTime created, List<ACElement> elements)
+        private ACConfiguration(List<ACElement> elements, ACServer server)
         {
             ACElements = elements;
-            ACServer = elements.OfType<ACServer>().Single();
+            ACServer = server;
         }
 
         public IEnumerable<ACElement> ACElements { get; private set; }
@@ -149,12 +149,13 @@ namespace VideoOS.Platform.AccessControl.Plugin
         public static ACConfiguration CreateACConfiguration(DateTime created, IEnumerable<ACElement> elements)
         {
             var list = elements.ToList();
-            if (list.OfType<ACServer>().Count() != 1)
+            var servers = list.OfType<ACServer>().ToList();
+            if (servers.Count != 1)
             {
                 throw new ArgumentException("A configuration holds exactly one server", nameof(elements));
             }
 
-            return new ACConfiguration(created, list);
+            return new ACConfiguration(list, servers[0]);
         }
     }
 
