@@ -413,7 +413,7 @@ namespace ApeServer
             foreach (var client in clients)
             {
                 var address = new EndpointAddress($"net.tcp://{client.Key}:{client.Value}/PelroVia/MilestoneAPE/APEEventReceiver");
-                var factory = new ChannelFactory<IAPEEventReceiver>(new NetTcpBinding(SecurityMode.None), address);
+                var factory = new ChannelFactory<IAPEEventReceiver>(new NetTcpBinding(SecurityMode.Transport), address);
                 try
                 {
                     call(factory.CreateChannel());

@@ -30,7 +30,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Tests
                 Assert.Equal(new[] { "CredentialHolderAccessGranted" }, eventTypes["101"].Categories);
                 Assert.Equal(new[] { "CredentialHolderAccessDenied" }, eventTypes["102"].Categories);
                 Assert.Equal("Access granted to ", eventTypes["100"].Name);
-                Assert.Equal(new[] { "9", "200", "40" }, eventTypes.Values.Where(e => e.Categories.Contains("Alarm")).Select(e => e.Id));
+                Assert.Equal(new[] { "8", "200", "40" }, eventTypes.Values.Where(e => e.Categories.Contains("Alarm")).Select(e => e.Id));
                 Assert.Contains(elements, e => e is ACCommandType && e.Id == "GrantAccess");
 
                 Assert.Same(configuration.ACServer, Assert.Single(elements.OfType<ACServer>()));

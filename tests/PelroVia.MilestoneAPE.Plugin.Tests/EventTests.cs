@@ -29,13 +29,16 @@ namespace PelroVia.MilestoneAPE.Plugin.Tests
                 Assert.Equal("ReaderOnline", site.LastStates()["RDR_000100010002"]);
 
                 site.Clear();
-                site.Ape.PushEvent(1, 0, 0, 0, 9);
+                site.Ape.PushEvent(1, 0, 0, 0, 8);
                 Assert.Equal(site.ServerId, site.Events.Single().SourceId);
                 var states = site.LastStates();
                 Assert.Equal("DoorControllerConnectionFailed", states["ENTR____00010001"]);
                 Assert.Equal("DoorControllerConnectionFailed", states["ENTR____00010002"]);
                 Assert.Equal("DoorUnknown", states["DOOR000100010001"]);
                 Assert.Equal("ReaderOffline", states["RDR_000100010001"]);
+
+                site.Ape.PushEvent(1, 0, 0, 0, 9);
+                Assert.Equal("DoorControllerConnected", site.LastStates()["ENTR____00010002"]);
             }
         }
 

@@ -111,7 +111,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       }
 
       m_CancelTokenSource = new CancellationTokenSource();
-      m_ConnectTask       = Task.Factory.StartNew( async () => await TryConnectAPE( delayed, m_CancelTokenSource.Token ), m_CancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default );
+      m_ConnectTask       = Task.Factory.StartNew( async () => await TryConnectAPE( delayed, m_CancelTokenSource.Token ), m_CancelTokenSource.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default ).Unwrap();
     }
 
     private void StopConnectTask()
@@ -127,7 +127,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
       try
       {
-        m_ConnectTask.Wait();
+        m_ConnectTask.GetAwaiter().GetResult();
       }
       catch ( OperationCanceledException e )
       {
@@ -251,7 +251,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
         APEEventReceiver receiver = new APEEventReceiver( m_System );
 
-        NetTcpBinding binding         = new NetTcpBinding( SecurityMode.None );
+        NetTcpBinding binding         = new NetTcpBinding( SecurityMode.Transport );
         Uri           plugInReceiverUri = new Uri( $"net.tcp://{m_System.ConfigurationManager.PluginAddress}:{m_System.ConfigurationManager.PluginPort}/PelroVia/MilestoneAPE/APEEventReceiver" );
 
         m_Host = new ServiceHost( receiver, plugInReceiverUri );

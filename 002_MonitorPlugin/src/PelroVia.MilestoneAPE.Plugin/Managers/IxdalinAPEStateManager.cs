@@ -216,7 +216,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                         // in a distributed DC500 system, no LAC number is passed
                         return;
                     }
-                    isOnline = true;
+                    isOnline = false;
                     break;
 
                 // RMV (Raumueberwachung) 
@@ -227,7 +227,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                         // RMV seems to always pass LAC number 0
                         return;
                     }
-                    isOnline = false;
+                    isOnline = true;
                     break;
                 
                 // nothing to do, move on

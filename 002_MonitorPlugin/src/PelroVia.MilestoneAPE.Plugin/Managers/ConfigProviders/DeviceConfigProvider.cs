@@ -154,7 +154,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
         {
             ReadDevices(service, cancellationToken);
 
-            m_Initialized = true;
+            m_Initialized = !cancellationToken.IsCancellationRequested;
         }
 
         public void ClearConfiguration()

@@ -29,6 +29,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         private readonly ISystem m_System;
 
         private CancellationTokenSource m_CancelTokenSource;
+        private readonly object m_CancelLock = new object();
         private readonly List<ConfigProvider> m_ConfigProviders;
         private readonly DeviceConfigProvider m_DeviceConfigProvider;
         private readonly TypeConfigProvider m_TypeConfigProvider;
@@ -133,6 +134,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 return;
             }
             m_IsFetching = true;
+            m_CancelTokenSource = new CancellationTokenSource();
 
             Task.Run(() =>
             {
@@ -145,9 +147,12 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         /// </summary>
         public override void CancelFetchConfiguration()
         {
-            if (m_IsFetching && m_CancelTokenSource != null)
+            lock (m_CancelLock)
             {
-                m_CancelTokenSource.Cancel();
+                if (m_IsFetching && m_CancelTokenSource != null)
+                {
+                    m_CancelTokenSource.Cancel();
+                }
             }
         }
 
@@ -237,7 +242,6 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             try
             {
                 m_WorkDone = 0;
-                m_CancelTokenSource = new CancellationTokenSource();
 
                 var items = GetConfiguration(m_CancelTokenSource.Token);
                 var acConfig = ACConfiguration.CreateACConfiguration(DateTime.UtcNow, items);
@@ -267,8 +271,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 var message = string.Format(pr.Resources.ConfigUnknownError, ex);
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
-            m_CancelTokenSource.Dispose();
-            m_CancelTokenSource = null;
+            lock (m_CancelLock)
+            {
+                m_CancelTokenSource.Dispose();
+                m_CancelTokenSource = null;
+            }
             m_IsFetching = false;
         }
 

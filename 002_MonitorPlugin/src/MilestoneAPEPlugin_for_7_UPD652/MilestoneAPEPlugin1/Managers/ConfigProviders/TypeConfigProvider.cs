@@ -105,7 +105,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
         {
             ReadEventDefinitions(service, cancellationToken);
 
-            m_Initialized = true;
+            m_Initialized = !cancellationToken.IsCancellationRequested;
         }
 
         public void ClearConfiguration()
@@ -208,7 +208,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 Resources.StateDoorPermanentOpen,
                 ACBuiltInIconKeys.DoorOpenUnlocked,
                 ACProperties.Empty,
-                new[] { ACBuiltInStateTypeCategories.DoorStateClosed }));
+                new[] { ACBuiltInStateTypeCategories.DoorStateOpen }));
 
             states.Add(new ACStateType(
                 "DoorUnknown",
