@@ -51,7 +51,7 @@ namespace ApeServer
             ReadSite(siteFile);
 
             m_Host = new ServiceHost(this, new Uri($"net.tcp://{address}:{port}/PelroVia/MilestoneAPE/"));
-            var binding = new NetTcpBinding(SecurityMode.None);
+            var binding = new NetTcpBinding(SecurityMode.Transport);
             m_Host.AddServiceEndpoint(typeof(IAPEEventService), binding, "APEEventService");
             m_Host.AddServiceEndpoint(typeof(IAPEConfigService), binding, "APEConfigService");
             m_Host.AddServiceEndpoint(typeof(IAPEPersonService), binding, "APEPersonService");

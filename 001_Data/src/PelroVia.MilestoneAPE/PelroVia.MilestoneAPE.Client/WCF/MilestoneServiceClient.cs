@@ -17,6 +17,7 @@ namespace PelroVia.MilestoneAPE.Client.WCF
         private readonly int m_Port;
         private readonly NetworkCredential m_Credential;
         private readonly Dictionary<Type, ICommunicationObject> m_Channels = new Dictionary<Type, ICommunicationObject>();
+        private readonly Dictionary<Type, ICommunicationObject> m_Factories = new Dictionary<Type, ICommunicationObject>();
 
         public MilestoneServiceClient(string address, int port, string domain, string userName, string password)
         {
@@ -63,7 +64,7 @@ namespace PelroVia.MilestoneAPE.Client.WCF
         }
 
         /// <summary>
-        /// Returns the open channel to the service, a new one where there is none or it failed.
+        /// Returns the open channel to the service, a new one where there is none or it failed (the failed one's factory is aborted).
         /// </summary>
         private T GetService<T>(string serviceName)
         {
@@ -75,12 +76,19 @@ namespace PelroVia.MilestoneAPE.Client.WCF
                     return (T)channel;
                 }
 
+                ICommunicationObject failedFactory;
+                if (m_Factories.TryGetValue(typeof(T), out failedFactory))
+                {
+                    failedFactory.Abort();
+                }
+
                 var address = new EndpointAddress($"net.tcp://{m_Address}:{m_Port}/PelroVia/MilestoneAPE/{serviceName}");
-                var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), address);
+                var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport), address);
                 factory.Credentials.Windows.ClientCredential = m_Credential;
 
                 T service = factory.CreateChannel();
                 m_Channels[typeof(T)] = (ICommunicationObject)service;
+                m_Factories[typeof(T)] = factory;
                 return service;
             }
         }
