@@ -78,12 +78,24 @@ namespace PluginHost
                         }
                         break;
                     case "command" when a.Length == 3:
-                        ACCommandResult result = s_System.CommandManager.ExecuteCommand(a[1], a[2]);
-                        Console.WriteLine(result.Success ? "Command done" : $"Command failed: {result.ErrorMessage}");
+                        try
+                        {
+                            ACCommandResult result = s_System.CommandManager.ExecuteCommand(a[1], a[2]);
+                            Console.WriteLine(result.Success ? "Command done" : $"Command failed: {result.ErrorMessage}");
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine($"Command failed: {ex.Message}");
+                        }
                         break;
-                    case "search":
+                    case "search" when a.Length < 3 || int.TryParse(a[2], out _):
                         int limit = a.Length > 2 ? int.Parse(a[2]) : 10;
                         ACCredentialHolderSearchResults found = s_System.CredentialHolderManager.SearchCredentialHolders(a.Length > 1 ? a[1] : string.Empty, limit);
+                        if (found == null)
+                        {
+                            Console.WriteLine("Search failed");
+                            break;
+                        }
                         Console.WriteLine($"{found.Results.Count()} card holder(s){(found.MoreResultsAvailable ? ", more may exist" : string.Empty)}");
                         foreach (var e in found.Results)
                         {
