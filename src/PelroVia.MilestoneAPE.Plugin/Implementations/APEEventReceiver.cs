@@ -58,7 +58,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Implementations
             }
 
             m_System.CommandManager.HandleVideoVerificationRequest(request);
-            m_System.EventManager.HanndleVideoVerificationRequest(request);
+            m_System.EventManager.HandleVideoVerificationRequest(request);
         }
 
         void IAPEEventReceiver.VideoVerificationCanceled(int clientId)

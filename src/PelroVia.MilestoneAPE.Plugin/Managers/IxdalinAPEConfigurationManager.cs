@@ -7,9 +7,9 @@ using PelroVia.MilestoneAPE.Client.Contracts;
 using PelroVia.MilestoneAPE.Plugin.Configurations;
 using PelroVia.MilestoneAPE.Plugin.Definitions;
 using PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders;
+using PelroVia.MilestoneAPE.Plugin.Properties;
 using VideoOS.Platform.AccessControl.Elements;
 using VideoOS.Platform.AccessControl.Plugin;
-using pr = PelroVia.MilestoneAPE.Plugin.Properties;
 
 namespace PelroVia.MilestoneAPE.Plugin.Managers
 {
@@ -250,25 +250,25 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             catch (OperationCanceledException)
             {
                 ACUtil.Log(false, "ConfigurationManager", "Building configuration canceled by user");
-                var message = pr.Resources.ConfigOperationCanceled;
+                var message = Resources.ConfigOperationCanceled;
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
             catch (System.ServiceModel.Security.SecurityNegotiationException ex)
             {
                 ACUtil.Log(true, "ConfigurationManager", "Bad username and password: " + ex);
-                var message = pr.Resources.ConfigInvalidLogin;
+                var message = Resources.ConfigInvalidLogin;
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
             catch (System.ServiceModel.EndpointNotFoundException ex)
             {
                 ACUtil.Log(true, "ConfigurationManager", "Failed to connect: " + ex);
-                var message = pr.Resources.ConfigEndpointNotFound;
+                var message = Resources.ConfigEndpointNotFound;
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
             catch (Exception ex)
             {
                 ACUtil.Log(true, "ConfigurationManager", "Building configuration failed: " + ex);
-                var message = string.Format(pr.Resources.ConfigUnknownError, ex);
+                var message = string.Format(Resources.ConfigUnknownError, ex);
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
             lock (m_CancelLock)
@@ -331,7 +331,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
                     foreach (var doorControllerUnit in allUnits.Where(u => u.InstanceTypeId == "DoorController"))
                     {
-                        var lacNoProp = doorControllerUnit.Properties.FirstOrDefault(e => e.Key == pr.Resources.LacNoProperty);
+                        var lacNoProp = doorControllerUnit.Properties.FirstOrDefault(e => e.Key == Resources.LacNoProperty);
                         if (lacNoProp == null)
                         {
                             var message = $"LacNo property for RCP {doorControllerUnit.Id} is not set";
@@ -355,7 +355,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                             continue;
                         }
 
-                        var doorNoProp = doorUnit.Properties.FirstOrDefault(e => e.Key == pr.Resources.DoorNoProperty);
+                        var doorNoProp = doorUnit.Properties.FirstOrDefault(e => e.Key == Resources.DoorNoProperty);
                         if (doorNoProp == null)
                         {
                             var message = $"DoorNo property for door {doorUnit.Id} is not set";
@@ -379,7 +379,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                             continue;
                         }
 
-                        var readerNoProp = accessPointUnit.Properties.FirstOrDefault(e => e.Key == pr.Resources.ReaderNoProperty);
+                        var readerNoProp = accessPointUnit.Properties.FirstOrDefault(e => e.Key == Resources.ReaderNoProperty);
                         if (readerNoProp == null)
                         {
                             var message = $"ReaderNo property for reader {accessPointUnit.Id} is not set";

@@ -291,11 +291,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
     {
       try
       {
-        IAPEEventService receiver = ServiceClient.GetEventService();
+        IAPEEventService apeEventService = ServiceClient.GetEventService();
 
-        if ( receiver.RegisterMilestoneClient( m_System.ConfigurationManager.PluginAddress, m_System.ConfigurationManager.PluginPort ) )
+        if ( apeEventService.RegisterMilestoneClient( m_System.ConfigurationManager.PluginAddress, m_System.ConfigurationManager.PluginPort ) )
         {
-          receiver.StartEventNotification( m_System.ConfigurationManager.PluginAddress );
+          apeEventService.StartEventNotification( m_System.ConfigurationManager.PluginAddress );
           
           ACUtil.Log( false, "ConnectionManager", "Milestone client registered at APE..." );
           return true;

@@ -118,7 +118,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             m_System.StateManager.ProcessEventMessage(ev, sourceId, rcpId);
         }
 
-        public void HanndleVideoVerificationRequest(VideoVerificationRequest request)
+        public void HandleVideoVerificationRequest(VideoVerificationRequest request)
         {
             // get the entrance corresponding to the verification request
             string formattedEntrance = DeviceConfigProvider.GetFormattedEntranceName(request.EntranceName);

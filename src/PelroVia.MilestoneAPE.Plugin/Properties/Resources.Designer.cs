@@ -86,9 +86,9 @@ namespace PelroVia.MilestoneAPE.Plugin.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Building hierarchy..
         /// </summary>
-        internal static string CofingBuildHierarchy {
+        internal static string ConfigBuildHierarchy {
             get {
-                return ResourceManager.GetString("CofingBuildHierarchy", resourceCulture);
+                return ResourceManager.GetString("ConfigBuildHierarchy", resourceCulture);
             }
         }
         

@@ -8,21 +8,21 @@ namespace PelroVia.MilestoneAPE.Plugin.Utils
     {
         public static bool TryGetValue(this ACUnit unit, string key, out string value)
         {
-            var propertry = unit.Properties.FirstOrDefault(e => e.Key == key);
-            if (propertry == null)
+            var property = unit.Properties.FirstOrDefault(e => e.Key == key);
+            if (property == null)
             {
                 value = null;
                 return false;
             }
 
-            value = propertry.Value;
+            value = property.Value;
             return true;
         }
 
         public static bool TryGetValue(this ACUnit unit, string key, out int value)
         {
-            var propertry = unit.Properties.FirstOrDefault(e => e.Key == key);
-            if (propertry != null && int.TryParse(propertry.Value, out value))
+            var property = unit.Properties.FirstOrDefault(e => e.Key == key);
+            if (property != null && int.TryParse(property.Value, out value))
             {
                 return true;
             }

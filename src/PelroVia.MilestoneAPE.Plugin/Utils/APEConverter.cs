@@ -60,7 +60,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Utils
             return $"ENTR____{lacNo:D4}{rcpNo:D4}";
         }
 
-        public static string GetDoorIdId(int lacNo, int rcpNo, int doorNo)
+        public static string GetDoorId(int lacNo, int rcpNo, int doorNo)
         {
             return $"DOOR{lacNo:D4}{rcpNo:D4}{doorNo:D4}";
         }

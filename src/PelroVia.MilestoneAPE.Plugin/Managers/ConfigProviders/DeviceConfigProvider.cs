@@ -141,7 +141,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             }
             ACUtil.Log(false, "ConfigurationManager", sb.ToString());
 
-            if (!SimulateProgress(1, Resources.CofingBuildHierarchy, cancellationToken))
+            if (!SimulateProgress(1, Resources.ConfigBuildHierarchy, cancellationToken))
             {
                 return new ACElement[0];
             }

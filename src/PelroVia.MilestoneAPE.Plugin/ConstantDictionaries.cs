@@ -2,9 +2,9 @@ using System.Collections.Generic;
 
 namespace PelroVia.MilestoneAPE.Plugin {
 
-    internal class ContantDictionaries {
+    internal class ConstantDictionaries {
         internal static Dictionary<string, int> DelaySeconds = new Dictionary<string, int> { };
-        internal static Dictionary<string, int> LowerThenSeconds = new Dictionary<string, int> {
+        internal static Dictionary<string, int> LowerThanSeconds = new Dictionary<string, int> {
         };
         internal static Dictionary<string, int> AperolTimes = new Dictionary<string, int> {
         };
