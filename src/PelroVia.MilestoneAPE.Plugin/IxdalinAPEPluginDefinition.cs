@@ -1,3 +1,4 @@
+using PelroVia.Common;
 using PelroVia.MilestoneAPE.Plugin.Properties;
 using System;
 using System.Collections.Generic;
@@ -14,9 +15,9 @@ namespace PelroVia.MilestoneAPE.Plugin
 
         public override string Name => Resources.AssemblyShortName;
 
-        public override string Manufacturer => "Ixdalin Access Systems GmbH";
+        public override string Manufacturer => ProductInformation.Company;
 
-        public override string VersionString => "1.2.0.0";
+        public override string VersionString => ProductInformation.ProductVersion;
 
         public override List<ACPlugin> ACPlugins => m_AccessControlPlugins;
 

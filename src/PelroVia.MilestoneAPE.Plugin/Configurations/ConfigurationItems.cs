@@ -51,10 +51,10 @@ namespace PelroVia.MilestoneAPE.Plugin.Configurations
             {
                 if (Parent == null || Parent.State == DoorItem.DoorState.Unknown)
                 {
-                    return new ACState(Id, new[] { "ReaderOffline" }, ACBuiltInIconKeys.AccessPoint, ACProperties.Empty);
+                    return new ACState(Id, new[] { ReaderStatusId.Offline }, ACBuiltInIconKeys.AccessPoint, ACProperties.Empty);
                 }
 
-                return new ACState(Id, new[] { "ReaderOnline" }, ACBuiltInIconKeys.AccessPoint, ACProperties.Empty);
+                return new ACState(Id, new[] { ReaderStatusId.Online }, ACBuiltInIconKeys.AccessPoint, ACProperties.Empty);
             }
         }
     }
@@ -69,8 +69,8 @@ namespace PelroVia.MilestoneAPE.Plugin.Configurations
             get
             {
                 return Connected
-                    ? new ACState(Id, new[] { "DoorControllerConnected" }, ACBuiltInIconKeys.ControllerConnected, null)
-                    : new ACState(Id, new[] { "DoorControllerConnectionFailed" }, ACBuiltInIconKeys.ControllerDisconnected, null);
+                    ? new ACState(Id, new[] { DoorControllerStatusId.Connected }, ACBuiltInIconKeys.ControllerConnected, null)
+                    : new ACState(Id, new[] { DoorControllerStatusId.ConnectionFailed }, ACBuiltInIconKeys.ControllerDisconnected, null);
             }
         }
 
@@ -118,31 +118,31 @@ namespace PelroVia.MilestoneAPE.Plugin.Configurations
             switch (State)
             {
                 case DoorState.Opened:
-                    stateType.Add("DoorOpen");
+                    stateType.Add(DoorStatusId.Opened);
                     iconKey = ACBuiltInIconKeys.DoorOpen;
                     break;
                 case DoorState.Closed:
-                    stateType.Add("DoorClosed");
+                    stateType.Add(DoorStatusId.Closed);
                     iconKey = ACBuiltInIconKeys.DoorClosed;
                     break;
                 case DoorState.ForcedOpen:
-                    stateType.Add("DoorForcedOpen");
+                    stateType.Add(DoorStatusId.ForcedOpen);
                     iconKey = ACBuiltInIconKeys.DoorOpenLocked;
                     break;
                 case DoorState.OpenedTooLong:
-                    stateType.Add("DoorOpenedTooLong");
+                    stateType.Add(DoorStatusId.OpenedTooLong);
                     iconKey = ACBuiltInIconKeys.DoorOpen;
                     break;
                 case DoorState.PermanentOpen:
-                    stateType.Add("DoorPermanentOpen");
+                    stateType.Add(DoorStatusId.PermanentOpen);
                     iconKey = ACBuiltInIconKeys.DoorOpen;
                     break;
                 case DoorState.PermanentLocked:
-                    stateType.Add("DoorPermanentLocked");
+                    stateType.Add(DoorStatusId.PermanentLock);
                     iconKey = ACBuiltInIconKeys.DoorClosedLocked;
                     break;
                 default:
-                    stateType.Add("DoorUnknown");
+                    stateType.Add(DoorStatusId.Unknown);
                     iconKey = ACBuiltInIconKeys.DoorUnknown;
                     break;
             }
@@ -163,7 +163,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Configurations
                     ? new ACState(Id,
                         new[]
                         {
-                            "ServerConnected"
+                            ServerStatusId.Connected
                         },
                         ACBuiltInIconKeys.ServerConnected,
                         new[]
@@ -174,7 +174,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Configurations
                     : new ACState(Id,
                         new[]
                         {
-                            "ServerConnectionFailed"
+                            ServerStatusId.ConnectionFailed
                         },
                         ACBuiltInIconKeys.ServerDisconnected,
                         new[]

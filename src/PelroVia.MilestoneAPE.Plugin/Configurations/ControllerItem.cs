@@ -1,3 +1,4 @@
+using PelroVia.MilestoneAPE.Plugin.Definitions;
 using VideoOS.Platform.AccessControl;
 using VideoOS.Platform.AccessControl.Plugin;
 
@@ -14,11 +15,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Configurations
             {
                 if (Connected)
                 {
-                    return new ACState(Id, new[] { "DoorControllerConnected" }, ACBuiltInIconKeys.ControllerConnected);
+                    return new ACState(Id, new[] { DoorControllerStatusId.Connected }, ACBuiltInIconKeys.ControllerConnected);
                 }
                 else
                 {
-                    return new ACState(Id, new[] { "DoorControllerConnectionFailed" }, ACBuiltInIconKeys.ControllerDisconnected);
+                    return new ACState(Id, new[] { DoorControllerStatusId.ConnectionFailed }, ACBuiltInIconKeys.ControllerDisconnected);
                 }
             }
         }

@@ -5,6 +5,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
     using System.Collections.ObjectModel;
     using System.Drawing;
     using System.Linq;
+    using PelroVia.Common;
     using PelroVia.MilestoneAPE.Client.WCF;
     using PelroVia.MilestoneAPE.Plugin.Properties;
     using VideoOS.Platform.AccessControl.Plugin;
@@ -27,12 +28,12 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
 
         public override Version Version
         {
-            get { return new Version("1.2.0.0"); }
+            get { return new Version(ProductInformation.ProductVersion); }
         }
 
         public override string VersionText
         {
-            get { return "1.2.0.0"; }
+            get { return ProductInformation.ProductVersion; }
         }
 
         public override Image Icon
@@ -47,7 +48,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
             m_PropertyDefinitions = new List<ACPropertyDefinition>
             {
                 new ACPropertyDefinition(
-                    "ServerAddress",
+                    PropertyKeys.ServerAddress,
                     Resources.PropertyServerAddress,
                     hostip,
                     0,
@@ -56,7 +57,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
                     "StringType",
                     new List<ACProperty>()),
                 new ACPropertyDefinition(
-                    "ServerPort",
+                    PropertyKeys.ServerPort,
                     Resources.PropertyServerPort,
                     "808",
                     0,
@@ -65,7 +66,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
                     "IntType",
                     new List<ACProperty>()),
                 new ACPropertyDefinition(
-                    "RemoteUser",
+                    PropertyKeys.RemoteUser,
                     Resources.PropertyRemoteUserName,
                     string.Empty,
                     0,
@@ -74,7 +75,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
                     "StringType",
                     new List<ACProperty>()),
                 new ACPropertyDefinition(
-                    "RemotePassword",
+                    PropertyKeys.RemotePassword,
                     Resources.PropertyRemotePassword,
                     string.Empty,
                     0,
@@ -83,7 +84,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
                     "PasswordStringType",
                     new List<ACProperty>()),
                 new ACPropertyDefinition(
-                    "PluginAddress",
+                    PropertyKeys.PluginAddress,
                     Resources.PropertyPluginAddress,
                     hostip,
                     1,
@@ -92,7 +93,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
                     "StringType",
                     new List<ACProperty>()),
                 new ACPropertyDefinition(
-                    "PluginPort",
+                    PropertyKeys.PluginPort,
                     Resources.PropertyPluginPort,
                     "809",
                     1,
@@ -138,24 +139,24 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
 
                 switch (property.Key)
                 {
-                    case "RemoteUser":
-                    case "LocalUser":
+                    case PropertyKeys.RemoteUser:
+                    case PropertyKeys.LocalUser:
                         if(property.Value.IndexOf('\\') != -1 && property.Value.IndexOf('\\') == property.Value.Length-1)
                         {
                             string message = string.Format(Resources.ErrorInvalidUsername, property.Value);
                             return new ACPropertyValidationResult(property.Key, message);
                         }
                         break;
-                    case "ServerAddress":
-                    case "PluginAddress":
+                    case PropertyKeys.ServerAddress:
+                    case PropertyKeys.PluginAddress:
                         if (string.IsNullOrEmpty(property.Value))
                         {
                             string message = string.Format(Resources.ErrorInputEmpty, definition.DisplayName);
                             return new ACPropertyValidationResult(property.Key, message);
                         }
                         break;
-                    case "ServerPort":
-                    case "PluginPort":
+                    case PropertyKeys.ServerPort:
+                    case PropertyKeys.PluginPort:
                         int testPort;
                         if (!int.TryParse(property.Value, out testPort))
                         {

@@ -101,40 +101,40 @@ namespace PelroVia.MilestoneAPE.Plugin.Definitions
             {
                 switch (property.Key)
                 {
-                    case "ServerAddress":
+                    case PropertyKeys.ServerAddress:
                         m_ConfigurationManager.ServerAddress = property.Value;
                         break;
-                    case "ServerPort":
+                    case PropertyKeys.ServerPort:
                         int serverPort;
                         int.TryParse(property.Value, out serverPort);
                         m_ConfigurationManager.ServerPort = serverPort;
                         break;
-                    case "PluginAddress":
+                    case PropertyKeys.PluginAddress:
                         m_ConfigurationManager.PluginAddress = property.Value;
                         break;
-                    case "PluginPort":
+                    case PropertyKeys.PluginPort:
                         int pluginPort;
                         int.TryParse(property.Value, out pluginPort);
                         m_ConfigurationManager.PluginPort = pluginPort;
                         break;
-                    case "RemoteUser":
+                    case PropertyKeys.RemoteUser:
                         string remoteUser;
                         string remoteDomain;
                         GetUserAndDomain(property.Value, out remoteUser, out remoteDomain);
                         m_ConfigurationManager.RemoteUserName = remoteUser;
                         m_ConfigurationManager.RemoteDomain = remoteDomain;
                         break;
-                    case "RemotePassword":
+                    case PropertyKeys.RemotePassword:
                         m_ConfigurationManager.RemotePassword = property.Value;
                         break;
-                    case "LocalUser":
+                    case PropertyKeys.LocalUser:
                         string localUser;
                         string localDomain;
                         GetUserAndDomain(property.Value, out localUser, out localDomain);
                         m_ConfigurationManager.LocalUserName = localUser;
                         m_ConfigurationManager.LocalDomain = localDomain;
                         break;
-                    case "LocalPassword":
+                    case PropertyKeys.LocalPassword:
                         m_ConfigurationManager.LocalPassword = property.Value;
                         break;
                 }

@@ -28,14 +28,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Implementations
         {
             if (eventMessage == null)
             {
-                ACUtil.Log(false, "EventManager", "Received null event message");
+                ACUtil.Log(false, LogLocation.EventManager, "Received null event message");
                 return;
             }
 
-            ACUtil.Log(false, "EventManager", "Received event: " + eventMessage);
+            ACUtil.Log(false, LogLocation.EventManager, "Received event: " + eventMessage);
             if (m_System == null)
             {
-                ACUtil.Log(false, "EventManager", "No handler for event message!");
+                ACUtil.Log(false, LogLocation.EventManager, "No handler for event message!");
                 return;
             }
 
@@ -46,14 +46,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Implementations
         {
             if (request == null)
             {
-                ACUtil.Log(false, "EventManager", "Received null ViVRequest");
+                ACUtil.Log(false, LogLocation.EventManager, "Received null ViVRequest");
                 return;
             }
 
-            ACUtil.Log(false, "EventManager", "Received ViVRequest: " + request);
+            ACUtil.Log(false, LogLocation.EventManager, "Received ViVRequest: " + request);
             if (m_System == null)
             {
-                ACUtil.Log(false, "EventManager", "No handler for ViVRequest!");
+                ACUtil.Log(false, LogLocation.EventManager, "No handler for ViVRequest!");
                 return;
             }
 
@@ -65,14 +65,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Implementations
         {
             if (clientId < 0)
             {
-                ACUtil.Log(false, "EventManager", "Received invalid ViVCancel");
+                ACUtil.Log(false, LogLocation.EventManager, "Received invalid ViVCancel");
                 return;
             }
 
-            ACUtil.Log(false, "EventManager", "Received ViVCancel: " + clientId);
+            ACUtil.Log(false, LogLocation.EventManager, "Received ViVCancel: " + clientId);
             if (m_System == null)
             {
-                ACUtil.Log(false, "EventManager", "No handler for ViVCancel!");
+                ACUtil.Log(false, LogLocation.EventManager, "No handler for ViVCancel!");
                 return;
             }
 
@@ -83,14 +83,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Implementations
         {
             if (personChange == null || personChange.PersonId == -1)
             {
-                ACUtil.Log(false, "EventManager", "Received invalid person change");
+                ACUtil.Log(false, LogLocation.EventManager, "Received invalid person change");
                 return;
             }
 
-            ACUtil.Log(false, "EventManager", "Received person changed: " + personChange.PersonId);
+            ACUtil.Log(false, LogLocation.EventManager, "Received person changed: " + personChange.PersonId);
             if (m_System == null)
             {
-                ACUtil.Log(false, "EventManager", "No handler for person changed!");
+                ACUtil.Log(false, LogLocation.EventManager, "No handler for person changed!");
                 return;
             }
 
@@ -99,10 +99,10 @@ namespace PelroVia.MilestoneAPE.Plugin.Implementations
 
         void IAPEEventReceiver.MilestoneClientUnregistered()
         {
-            ACUtil.Log(false, "EventManager", "Received Milestone client deregistration");
+            ACUtil.Log(false, LogLocation.EventManager, "Received Milestone client deregistration");
             if (m_System == null)
             {
-                ACUtil.Log(false, "EventManager", "No handler for Milestone client deregistration");
+                ACUtil.Log(false, LogLocation.EventManager, "No handler for Milestone client deregistration");
                 return;
             }
 
@@ -115,7 +115,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Implementations
 
         void IAPEService.Ping()
         {
-            ACUtil.Log(false, "EventManager", "Received ping at " + DateTime.Now);
+            ACUtil.Log(false, LogLocation.EventManager, "Received ping at " + DateTime.Now);
         }
 
         void IDisposable.Dispose()

@@ -38,7 +38,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             {
                 var logMessage = string.Format("Entrance for ViVRequest with id {0} for person {1} at {2} not found",
                     request.ViVClientId, request.PersonId, formattedEntranceName);
-                ACUtil.Log(false, "CommandManager", logMessage);
+                ACUtil.Log(false, LogLocation.CommandManager, logMessage);
                 return;
             }
 
@@ -48,7 +48,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 {
                     var logMessage = string.Format("ViVRequest with id {0} for person {1} at {2} already exists, replacing...",
                         request.ViVClientId, request.PersonId, formattedEntranceName);
-                    ACUtil.Log(false, "CommandManager", logMessage);
+                    ACUtil.Log(false, LogLocation.CommandManager, logMessage);
                 }
 
                 m_Requests[controller.Name] = request;
@@ -69,7 +69,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                     {
                         var logMessage = string.Format("Canceling ViVRequest with id {0} for person {1} at {2}...",
                             request.ViVClientId, request.PersonId, request.EntranceName);
-                        ACUtil.Log(false, "CommandManager", logMessage);
+                        ACUtil.Log(false, LogLocation.CommandManager, logMessage);
                         entriesToRemove.Add(unitId);
                     }
                 }
@@ -77,7 +77,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 if (entriesToRemove.Count == 0)
                 {
                     var logMessage = string.Format("Can't cancel ViVRequest with id {0}, entry not found", clientId);
-                    ACUtil.Log(false, "CommandManager", logMessage);
+                    ACUtil.Log(false, LogLocation.CommandManager, logMessage);
                 }
                 else
                 {
@@ -95,35 +95,35 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         {
             string logMessage = string.Format("Received execute command '{0}' for device '{1}'",
                 commandTypeId, deviceId);
-            ACUtil.Log(false, "CommandManager", logMessage);
+            ACUtil.Log(false, LogLocation.CommandManager, logMessage);
 
             APEMilestoneCommand command;
             switch (commandTypeId)
             {
-                case "OpenOnce":
+                case DoorCommandId.OpenOnce:
                     command = APEMilestoneCommand.OpenOnce;
                     break;
-                case "SetPermanentOpen":
+                case DoorCommandId.SetPermanentOpenMode:
                     command = APEMilestoneCommand.SetPermanentOpen;
                     break;
-                case "SetNormalMode":
+                case DoorCommandId.SetNormal:
                     command = APEMilestoneCommand.SetNormalMode;
                     break;
-                case "Lock":
+                case DoorCommandId.Lock:
                     command = APEMilestoneCommand.Lock;
                     break;
-                case "Unlock":
+                case DoorCommandId.Unlock:
                     command = APEMilestoneCommand.Unlock;
                     break;
-                case "GrantAccess":
-                case "DenyAccess":
+                case VideoVerificationCommandId.GrantAccess:
+                case VideoVerificationCommandId.DenyAccess:
                     {
-                        var grantAccess = commandTypeId == "GrantAccess";
+                        var grantAccess = commandTypeId == VideoVerificationCommandId.GrantAccess;
                         return HandleVideoVerificationCommand(deviceId, grantAccess);
                     }
                 default:
                     logMessage = string.Format("Command '{0}' is not supported", commandTypeId);
-                    ACUtil.Log(false, "CommandManager", logMessage);
+                    ACUtil.Log(false, LogLocation.CommandManager, logMessage);
                     return new ACCommandResult(false, Properties.Resources.CommandUnsupported);
             }
 
@@ -147,7 +147,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             if (doorItem == null)
             {
                 var logMessage = string.Format("Failed to answer ViVRequest, door {0} not found", deviceId);
-                ACUtil.Log(true, "CommandManager", logMessage);
+                ACUtil.Log(true, LogLocation.CommandManager, logMessage);
                 return new ACCommandResult(false, Properties.Resources.CommandUnsupported);
             }
 
@@ -155,7 +155,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             if (deviceItem == null)
             {
                 var logMessage = string.Format("Failed to answer ViVRequest, controller for door {0} not found", deviceId);
-                ACUtil.Log(true, "CommandManager", logMessage);
+                ACUtil.Log(true, LogLocation.CommandManager, logMessage);
                 return new ACCommandResult(false, Properties.Resources.CommandUnsupported);
             }
 
@@ -166,7 +166,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 if (!m_Requests.TryGetValue(deviceItem.Name, out request))
                 {
                     var logMessage = string.Format("ViVRequest for controller {0} not found", deviceItem.Name);
-                    ACUtil.Log(false, "CommandManager", logMessage);
+                    ACUtil.Log(false, LogLocation.CommandManager, logMessage);
                     return new ACCommandResult(false, Properties.Resources.CommandViVRequestNotFound);
                 }
 
@@ -175,11 +175,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 if (!result.Success)
                 {
                     var logMessage = string.Format("Failed to answer {0}: {1}", request, result.ErrorMessage);
-                    ACUtil.Log(true, "CommandManager", logMessage);
+                    ACUtil.Log(true, LogLocation.CommandManager, logMessage);
                     return new ACCommandResult(false, result.ErrorMessage);
                 }
 
-                ACUtil.Log(false, "CommandManager", request + " handled successfully");
+                ACUtil.Log(false, LogLocation.CommandManager, request + " handled successfully");
                 m_Requests.Remove(deviceItem.Name);
                 return new ACCommandResult(true);
             }

@@ -197,7 +197,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             {
                 m_ServerItem = new ServerItem("", "");
                 m_ConfigItems.Clear();
-                ACUtil.Log(false, "ConfigurationManager", "Configuration unloaded");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Configuration unloaded");
             }
             finally
             {
@@ -249,25 +249,25 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             }
             catch (OperationCanceledException)
             {
-                ACUtil.Log(false, "ConfigurationManager", "Building configuration canceled by user");
+                ACUtil.Log(false, LogLocation.ConfigurationManager, "Building configuration canceled by user");
                 var message = Resources.ConfigOperationCanceled;
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
             catch (System.ServiceModel.Security.SecurityNegotiationException ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", "Bad username and password: " + ex);
+                ACUtil.Log(true, LogLocation.ConfigurationManager, "Bad username and password: " + ex);
                 var message = Resources.ConfigInvalidLogin;
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
             catch (System.ServiceModel.EndpointNotFoundException ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", "Failed to connect: " + ex);
+                ACUtil.Log(true, LogLocation.ConfigurationManager, "Failed to connect: " + ex);
                 var message = Resources.ConfigEndpointNotFound;
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
             catch (Exception ex)
             {
-                ACUtil.Log(true, "ConfigurationManager", "Building configuration failed: " + ex);
+                ACUtil.Log(true, LogLocation.ConfigurationManager, "Building configuration failed: " + ex);
                 var message = string.Format(Resources.ConfigUnknownError, ex);
                 FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
             }
@@ -281,11 +281,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
         private IEnumerable<ACElement> GetConfiguration(CancellationToken cancellationToken)
         {
-            ACUtil.Log(false, "ConfigurationManager", "Building configuration");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, "Building configuration");
 
             if (m_System == null)
             {
-                ACUtil.Log(true, "ConfigurationManager", "System is not set!");
+                ACUtil.Log(true, LogLocation.ConfigurationManager, "System is not set!");
                 throw new InvalidOperationException("System is not set!");
             }
 
@@ -329,13 +329,13 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                     m_ServerItem = new ServerItem(serverId, serverACElement.Name);
                     m_ConfigItems.Add(m_ServerItem.Id, m_ServerItem);
 
-                    foreach (var doorControllerUnit in allUnits.Where(u => u.InstanceTypeId == "DoorController"))
+                    foreach (var doorControllerUnit in allUnits.Where(u => u.InstanceTypeId == TypeId.DoorController))
                     {
                         var lacNoProp = doorControllerUnit.Properties.FirstOrDefault(e => e.Key == Resources.LacNoProperty);
                         if (lacNoProp == null)
                         {
                             var message = $"LacNo property for RCP {doorControllerUnit.Id} is not set";
-                            ACUtil.Log(false, "ConnectionManager", message);
+                            ACUtil.Log(false, LogLocation.ConnectionManager, message);
                             continue;
                         }
                         var lacNo = int.Parse(lacNoProp.Value);
@@ -345,7 +345,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                         m_ServerItem.Children.Add(doorControllerItem);
                     }
 
-                    foreach (var doorUnit in allUnits.Where(u => u.InstanceTypeId == "Door"))
+                    foreach (var doorUnit in allUnits.Where(u => u.InstanceTypeId == TypeId.Door))
                     {
                         ConfigurationItem parentItem;
                         m_ConfigItems.TryGetValue(doorUnit.ParentUnitId, out parentItem);
@@ -359,7 +359,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                         if (doorNoProp == null)
                         {
                             var message = $"DoorNo property for door {doorUnit.Id} is not set";
-                            ACUtil.Log(false, "ConnectionManager", message);
+                            ACUtil.Log(false, LogLocation.ConnectionManager, message);
                             continue;
                         }
                         var doorNo = int.Parse(doorNoProp.Value);
@@ -369,7 +369,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                         doorControllerItem.Children.Add(doorItem);
                     }
 
-                    foreach (var accessPointUnit in allUnits.Where(u => u.InstanceTypeId == "AccessPoint"))
+                    foreach (var accessPointUnit in allUnits.Where(u => u.InstanceTypeId == TypeId.AccessPoint))
                     {
                         ConfigurationItem parentItem;
                         m_ConfigItems.TryGetValue(accessPointUnit.ParentUnitId, out parentItem);
@@ -383,7 +383,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                         if (readerNoProp == null)
                         {
                             var message = $"ReaderNo property for reader {accessPointUnit.Id} is not set";
-                            ACUtil.Log(false, "ConnectionManager", message);
+                            ACUtil.Log(false, LogLocation.ConnectionManager, message);
                             continue;
                         }
                         var readerNo = int.Parse(readerNoProp.Value);
@@ -399,7 +399,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 m_ConfigRwLock.ExitWriteLock();
             }
 
-            ACUtil.Log(false, "ConfigurationManager", "Configuration applied");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, "Configuration applied");
         }
     }
 }

@@ -55,7 +55,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
     public override void Connect()
     {
-      ACUtil.Log( false, "ConnectionManager", "Connecting to APE..." );
+      ACUtil.Log( false, LogLocation.ConnectionManager, "Connecting to APE..." );
 
       m_ConnectionState = ConnectionState.Connecting;
 
@@ -70,7 +70,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
     public override void Disconnect()
     {
-      ACUtil.Log( false, "ConnectionManager", "Disconnecting from APE..." );
+      ACUtil.Log( false, LogLocation.ConnectionManager, "Disconnecting from APE..." );
 
       StopConnectTask();
       DisconnectAPE();
@@ -85,7 +85,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
     public void HandleMilestoneClientUnregistered()
     {
-      ACUtil.Log( false, "ConnectionManager", "Received Milestone client deregistration..." );
+      ACUtil.Log( false, LogLocation.ConnectionManager, "Received Milestone client deregistration..." );
 
       m_IsSubscribed           = false;
       m_MilestoneServiceClient = null;
@@ -106,7 +106,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
     {
       if ( m_ConnectTask != null && !m_ConnectTask.IsCompleted )
       {
-        ACUtil.Log( false, "ConnectionManager", "Connect task is already running..." );
+        ACUtil.Log( false, LogLocation.ConnectionManager, "Connect task is already running..." );
         return;
       }
 
@@ -118,11 +118,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
     {
       if ( m_CancelTokenSource == null )
       {
-        ACUtil.Log( false, "ConnectionManager", "No connect task is running..." );
+        ACUtil.Log( false, LogLocation.ConnectionManager, "No connect task is running..." );
         return;
       }
 
-      ACUtil.Log( false, "ConnectionManager", "Stopping connect task..." );
+      ACUtil.Log( false, LogLocation.ConnectionManager, "Stopping connect task..." );
       m_CancelTokenSource.Cancel();
 
       try
@@ -131,11 +131,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       }
       catch ( OperationCanceledException e )
       {
-        ACUtil.Log( false, "ConnectionManager", $"Connect task canceled: {e}" );
+        ACUtil.Log( false, LogLocation.ConnectionManager, $"Connect task canceled: {e}" );
       }
       catch ( Exception e )
       {
-        ACUtil.Log( true, "ConnectionManager", $"Connect task threw: {e}" );
+        ACUtil.Log( true, LogLocation.ConnectionManager, $"Connect task threw: {e}" );
       }
     }
 
@@ -145,7 +145,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
     private async Task TryConnectAPE( bool delayed, CancellationToken cancelToken )
     {
-      ACUtil.Log( false, "ConnectionManager", "Starting connect task..." );
+      ACUtil.Log( false, LogLocation.ConnectionManager, "Starting connect task..." );
 
       if ( delayed )
       {
@@ -172,7 +172,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
           }
           catch ( Exception e )
           {
-            ACUtil.Log( false, "ConnectionManager", $"Failed pinging APE: {e}" );
+            ACUtil.Log( false, LogLocation.ConnectionManager, $"Failed pinging APE: {e}" );
             break;
           }
 
@@ -214,7 +214,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       catch ( Exception ex )
       {
         msg = $"Failed to connect to APE: {ex}";
-        ACUtil.Log( true, "ConnectionManager", msg );
+        ACUtil.Log( true, LogLocation.ConnectionManager, msg );
         ReportServerOnlineOffline( false );
 
         m_IsSubscribed = false;
@@ -258,12 +258,12 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         m_Host.AddServiceEndpoint( typeof( Client.Contracts.IAPEEventReceiver ), binding, plugInReceiverUri );
         m_Host.Open();
 
-        ACUtil.Log( false, "ConnectionManager", "Event receiver started" );
+        ACUtil.Log( false, LogLocation.ConnectionManager, "Event receiver started" );
         return true;
       }
       catch ( Exception e )
       {
-        ACUtil.Log( true, "ConnectionManager", $"Failed to start event receiver: {e}" );
+        ACUtil.Log( true, LogLocation.ConnectionManager, $"Failed to start event receiver: {e}" );
         return false;
       }
     }
@@ -279,7 +279,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       }
       catch ( Exception e )
       {
-        ACUtil.Log( true, "ConnectionManager", $"Failed to stop event receiver: {e}" );
+        ACUtil.Log( true, LogLocation.ConnectionManager, $"Failed to stop event receiver: {e}" );
       }
     }
 
@@ -297,16 +297,16 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         {
           apeEventService.StartEventNotification( m_System.ConfigurationManager.PluginAddress );
           
-          ACUtil.Log( false, "ConnectionManager", "Milestone client registered at APE..." );
+          ACUtil.Log( false, LogLocation.ConnectionManager, "Milestone client registered at APE..." );
           return true;
         }
 
-        ACUtil.Log( true, "ConnectionManager", "Milestone client failed to register at APE..." );
+        ACUtil.Log( true, LogLocation.ConnectionManager, "Milestone client failed to register at APE..." );
         return false;
       }
       catch ( Exception e )
       {
-        ACUtil.Log( true, "ConnectionManager", $"Failed to start event subscription: {e}" );
+        ACUtil.Log( true, LogLocation.ConnectionManager, $"Failed to start event subscription: {e}" );
         return false;
       }
     }
@@ -320,7 +320,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       }
       catch ( Exception e )
       {
-        ACUtil.Log( true, "ConnectionManager", $"Failed to unregister event subscription: {e}" );
+        ACUtil.Log( true, LogLocation.ConnectionManager, $"Failed to unregister event subscription: {e}" );
       }
     }
 

@@ -55,7 +55,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         return new ACCredentialHolderSearchResults( new ACCredentialHolderSearchResult[0], false );
       }
 
-      ACUtil.Log( false, "ConfigurationManager", "Searching card holder matching " + searchString );
+      ACUtil.Log( false, LogLocation.ConfigurationManager, "Searching card holder matching " + searchString );
 
       try
       {
@@ -63,7 +63,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         if ( !apePersonService.GetPersonsOfLastName( searchString, searchLimit, out IList<APEPerson> apePersons ) )
         {
           string unableMessage = string.Format( "Failed to search card holder {0}", searchString );
-          ACUtil.Log( false, "CredentialHolderManager", unableMessage );
+          ACUtil.Log( false, LogLocation.CredentialHolderManager, unableMessage );
           return new ACCredentialHolderSearchResults( new ACCredentialHolderSearchResult[0], false );
         }
 
@@ -80,7 +80,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       catch ( Exception ex )
       {
         string unableMessage = string.Format( "Failed to search card holder {0}, {1}", searchString, ex );
-        ACUtil.Log( true, "CredentialHolderManager", unableMessage );
+        ACUtil.Log( true, LogLocation.CredentialHolderManager, unableMessage );
         return null;
       }
     }
@@ -104,7 +104,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
     private ACCredentialHolder RequestCredentialHolder( object sender, string id )
     {
-      ACUtil.Log( false, "ConfigurationManager", "Loading card holder " + id );
+      ACUtil.Log( false, LogLocation.ConfigurationManager, "Loading card holder " + id );
       try
       {
         IAPEPersonService apePersonService = m_System.ConnectionManager.ServiceClient.GetPersonService();
@@ -113,7 +113,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         if ( !apePersonService.GetPersonOfId( personId, out APEPerson apePerson ) )
         {
           string unableMessage = string.Format( "Failed to find card holder {0}", id );
-          ACUtil.Log( false, "CredentialHolderManager", unableMessage );
+          ACUtil.Log( false, LogLocation.CredentialHolderManager, unableMessage );
           return null;
         }
 
@@ -123,7 +123,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       catch ( Exception ex )
       {
         string unableMessage = string.Format( "Failed to load card holder {0}, {1}", id, ex );
-        ACUtil.Log( true, "CredentialHolderManager", unableMessage );
+        ACUtil.Log( true, LogLocation.CredentialHolderManager, unableMessage );
         return null;
       }
     }

@@ -67,20 +67,20 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             switch (ev.HeaderInfo.MessageType)
             {
                 case MessageType.DeviceStatus:
-                    ACUtil.Log(false, "EventManager", "Handling LAC status event...");
+                    ACUtil.Log(false, LogLocation.EventManager, "Handling LAC status event...");
                     m_System.StateManager.ProcessLacStatus(ev);
                     return;
                 case MessageType.EntranceStatus:
-                    ACUtil.Log(false, "EventManager", "Handling device status event...");
+                    ACUtil.Log(false, LogLocation.EventManager, "Handling device status event...");
                     m_System.StateManager.ProcessDeviceStatus(ev);
                     return;
 
                 case MessageType.EventMessage:
-                    ACUtil.Log(false, "EventManager", "Handling event message...");
+                    ACUtil.Log(false, LogLocation.EventManager, "Handling event message...");
                     break;
 
                 case MessageType.ClientMessage:
-                    ACUtil.Log(false, "EventManager", "Handling client message...");
+                    ACUtil.Log(false, LogLocation.EventManager, "Handling client message...");
                     break;
 
                 default:
@@ -126,7 +126,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             if (entrance == null)
             {
                 string message = string.Format("Failed to find controller with name {0}", formattedEntrance);
-                ACUtil.Log(true, "EventManager", message);
+                ACUtil.Log(true, LogLocation.EventManager, message);
                 return;
             }
 
@@ -134,13 +134,13 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             if (door == null)
             {
                 string message = string.Format("Failed to find door for controller with name {0}", formattedEntrance);
-                ACUtil.Log(true, "EventManager", message);
+                ACUtil.Log(true, LogLocation.EventManager, message);
                 return;
             }
 
             // build up the event
             string eventId = Guid.NewGuid().ToString();
-            string eventNo = "VideoVerificationRequest";
+            string eventNo = EventTypeId.VideoVerificationRequest;
             string sourceId = door.Id;
 
             switch (request.AccessDirection)
@@ -185,7 +185,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
         public void FireServerOnlineOfflineEvent(bool online)
         {
             string eventId = Guid.NewGuid().ToString();
-            string eventNo = online ? "SystemConnected" : "SystemDisconnected";
+            string eventNo = online ? EventTypeId.ServerConnected : EventTypeId.ServerDisconnected;
             string sourceId = m_System.ConfigurationManager.ServerItem.Id;
             DateTime timestamp = DateTime.UtcNow;
             string text = online ? PelroVia.MilestoneAPE.Plugin.Properties.Resources.EventServerConnected : PelroVia.MilestoneAPE.Plugin.Properties.Resources.EventServerDisconnected;

@@ -26,7 +26,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 ConfigurationItem configItem = m_System.ConfigurationManager.LookupItem<ConfigurationItem>(id);
                 if (configItem == null)
                 {
-                    ACUtil.Log(false, "StateManager", "Failed to find config item with id: " + id);
+                    ACUtil.Log(false, LogLocation.StateManager, "Failed to find config item with id: " + id);
                     continue;
                 }
 
@@ -47,7 +47,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             if (formatted == null)
             {
                 string message = string.Format("Failed to parse LAC status telegram: {0}", ev.Telegram);
-                ACUtil.Log(true, "StateManager", message);
+                ACUtil.Log(true, LogLocation.StateManager, message);
                 return;
             }
 
@@ -55,7 +55,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             char onlineFlag = formatted[2];
 
             string log = string.Format("LAC '{0}' status is '{1}'", lacNo, onlineFlag);
-            ACUtil.Log(false, "EventManager", log);
+            ACUtil.Log(false, LogLocation.EventManager, log);
 
             // notify all controllers that are configured for the affected LAC
             HandleLacOnlineOffline(lacNo, onlineFlag != 'D');
@@ -67,7 +67,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             if (formatted == null)
             {
                 string message = string.Format("Failed to parse LAC status telegram: {0}", ev.Telegram);
-                ACUtil.Log(true, "StateManager", message);
+                ACUtil.Log(true, LogLocation.StateManager, message);
                 return;
             }
 
@@ -88,7 +88,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             if (formatted.Length < resultOffset + 1)
             {
                 string log = string.Format("Failed to parse device status telegram: {0}", ev.Telegram);
-                ACUtil.Log(true, "StateManager", log);
+                ACUtil.Log(true, LogLocation.StateManager, log);
                 return;
             }
 
@@ -100,7 +100,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 char rcpResultCode = formatted[i];
 
                 string log = string.Format("RCP '{0}' status is '{1}'", rcpSeqNo, rcpResultCode);
-                ACUtil.Log(false, "StateManager", log);
+                ACUtil.Log(false, LogLocation.StateManager, log);
 
                 DoorItem.DoorState state = DoorItem.DoorState.Unknown;
                 switch (rcpResultCode)
@@ -132,7 +132,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 if (rcpItem == null)
                 {
                     string message = string.Format("Failed to report status for entrance {0}", rcpId);
-                    ACUtil.Log(true, "StateManager", message);
+                    ACUtil.Log(true, LogLocation.StateManager, message);
                     continue;
                 }
 
@@ -245,7 +245,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             DoorItem doorItem = m_System.ConfigurationManager.LookupItem<DoorItem>(sourceId);
             if (doorItem == null)
             {
-                ACUtil.Log(true, "StateManager", "Failed to find door item " + sourceId);
+                ACUtil.Log(true, LogLocation.StateManager, "Failed to find door item " + sourceId);
                 return;
             }
 
@@ -293,7 +293,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 
                 default:
                     string msg = string.Format("Event for door ({0}) not mapped to any state: {1}", sourceId, ev.Telegram);
-                    ACUtil.Log(false, "StateManager", msg);
+                    ACUtil.Log(false, LogLocation.StateManager, msg);
                     return;
             }
 
@@ -313,7 +313,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             DoorControllerItem controllerItem = m_System.ConfigurationManager.LookupItem<DoorControllerItem>(rcpId);
             if (controllerItem == null)
             {
-                ACUtil.Log(true, "StateManager", "Failed to find door controller item " + rcpId);
+                ACUtil.Log(true, LogLocation.StateManager, "Failed to find door controller item " + rcpId);
                 return;
             }
 

@@ -1,5 +1,6 @@
 using PelroVia.MilestoneAPE.Client.Contracts;
 using PelroVia.MilestoneAPE.Client.Contracts.Data;
+using PelroVia.MilestoneAPE.Plugin.Definitions;
 using PelroVia.MilestoneAPE.Plugin.Properties;
 using System;
 using System.Collections.Generic;
@@ -47,7 +48,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 if (apeEntrance.LacNo <= 0)
                 {
                     string logMessage = $"Entrance {apeEntrance.Id} has invalid LacNo ({apeEntrance.LacNo})";
-                    ACUtil.Log(false, "ConfigurationManager", logMessage);
+                    ACUtil.Log(false, LogLocation.ConfigurationManager, logMessage);
                     continue;
                 }
 
@@ -77,7 +78,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 if (parentEntrance == null)
                 {
                     var doorMessage = $"Failed to find parent for door {apeDoor.Id}";
-                    ACUtil.Log(false, "ConfigurationManager", doorMessage);
+                    ACUtil.Log(false, LogLocation.ConfigurationManager, doorMessage);
                     continue;
                 }
 
@@ -109,7 +110,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 if (parentDoor == null)
                 {
                     string readerMessage = $"Failed to find parent for reader {apeReader.Id}";
-                    ACUtil.Log(false, "ConfigurationManager", readerMessage);
+                    ACUtil.Log(false, LogLocation.ConfigurationManager, readerMessage);
                     continue;
                 }
 
@@ -139,7 +140,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 sb.AppendFormat("{0}: {1}", element.Id, element.Name);
                 sb.AppendLine();
             }
-            ACUtil.Log(false, "ConfigurationManager", sb.ToString());
+            ACUtil.Log(false, LogLocation.ConfigurationManager, sb.ToString());
 
             if (!SimulateProgress(1, Resources.ConfigBuildHierarchy, cancellationToken))
             {
@@ -203,7 +204,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
 
             List<Lac> lacs;
             service.GetLacs(out lacs);
-            ACUtil.Log(false, "ConfigurationManager", $"LACs count: {lacs.Count}");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, $"LACs count: {lacs.Count}");
 
             Lacs = lacs;
 
@@ -214,7 +215,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
 
             List<Entrance> entrances;
             service.GetEntrances(out entrances);
-            ACUtil.Log(false, "ConfigurationManager", $"RCPs count: {entrances.Count}");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, $"RCPs count: {entrances.Count}");
 
             Entrances = entrances;
 
@@ -225,7 +226,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
 
             List<Door> doors;
             service.GetDoors(out doors);
-            ACUtil.Log(false, "ConfigurationManager", $"Doors count: {doors.Count}");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, $"Doors count: {doors.Count}");
 
             Doors = doors;
 
@@ -236,7 +237,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
 
             List<Reader> readers;
             service.GetReaders(out readers);
-            ACUtil.Log(false, "ConfigurationManager", $"Readers count: {readers.Count}");
+            ACUtil.Log(false, LogLocation.ConfigurationManager, $"Readers count: {readers.Count}");
 
             Readers = readers;
         }
@@ -247,7 +248,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                                       Resources.APEServerName,
                                       ACBuiltInIconKeys.Server,
                                       Definitions.ACProperties.Empty,
-                                      "Server");
+                                      TypeId.Server);
 
             return server;
         }
@@ -266,8 +267,8 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                               doorControllerName,
                               ACBuiltInIconKeys.Controller,
                               properties,
-                              "DoorController",
-                              "");
+                              TypeId.DoorController,
+                              ParentId.Empty);
         }
 
         private static ACElement CreateDoorElement(string doorId,
@@ -285,7 +286,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                               doorName,
                               ACBuiltInIconKeys.Door,
                               properties,
-                              "Door",
+                              TypeId.Door,
                               parentId);
         }
 
@@ -304,7 +305,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                               accessPointName,
                               ACBuiltInIconKeys.AccessPoint,
                               properties,
-                              "AccessPoint",
+                              TypeId.AccessPoint,
                               doorId);
         }
     }

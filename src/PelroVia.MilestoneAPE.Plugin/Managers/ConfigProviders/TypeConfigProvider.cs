@@ -55,7 +55,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 if ( definitions.ContainsKey( key ) )
                 {
                     string err = $"Multiple event definitions with the no.: {key}";
-                    ACUtil.Log( forceLog: false, "ConfigurationManager", err );
+                    ACUtil.Log( forceLog: false, LogLocation.ConfigurationManager, err );
                 }
                 else
                 {
@@ -126,14 +126,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             List<ACStateType> states = new List<ACStateType>();
 
             states.Add(new ACStateType(
-                "ServerConnected",
+                ServerStatusId.Connected,
                 Resources.StateServerConnected,
                 ACBuiltInIconKeys.ServerConnected,
                 ACProperties.Empty,
                 new[] { ACBuiltInStateTypeCategories.ServerStatusConnectionConnected }));
 
             states.Add(new ACStateType(
-                "ServerConnectionFailed",
+                ServerStatusId.ConnectionFailed,
                 Resources.StateServerNotConnected,
                 ACBuiltInIconKeys.ServerDisconnected,
                 ACProperties.Empty,
@@ -151,14 +151,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             List<ACStateType> states = new List<ACStateType>();
 
             states.Add(new ACStateType(
-                "DoorControllerConnected",
+                DoorControllerStatusId.Connected,
                 Resources.StateControllerConnected,
                 ACBuiltInIconKeys.ControllerConnected,
                 ACProperties.Empty,
                 Categories.Empty));
 
             states.Add(new ACStateType(
-                "DoorControllerConnectionFailed",
+                DoorControllerStatusId.ConnectionFailed,
                 Resources.StateControllerNotConnected,
                 ACBuiltInIconKeys.ControllerDisconnected,
                 ACProperties.Empty,
@@ -176,49 +176,49 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             List<ACStateType> states = new List<ACStateType>();
 
             states.Add(new ACStateType(
-                "DoorClosed",
+                DoorStatusId.Closed,
                 Resources.StateDoorClosed,
                 ACBuiltInIconKeys.DoorClosed,
                 ACProperties.Empty,
                 new[] { ACBuiltInStateTypeCategories.DoorStateClosed }));
 
             states.Add(new ACStateType(
-                "DoorForcedOpen",
+                DoorStatusId.ForcedOpen,
                 Resources.StateDoorForcedOpen,
                 ACBuiltInIconKeys.DoorOpenLocked,
                 ACProperties.Empty,
                 new[] { ACBuiltInStateTypeCategories.DoorStateOpen }));
 
             states.Add(new ACStateType(
-                "DoorOpenedTooLong",
+                DoorStatusId.OpenedTooLong,
                 Resources.StateDoorOpenedTooLong,
                 ACBuiltInIconKeys.DoorOpen,
                 ACProperties.Empty,
                 new[] { ACBuiltInStateTypeCategories.DoorStateOpen }));
 
             states.Add(new ACStateType(
-                "DoorPermanentLocked",
+                DoorStatusId.PermanentLock,
                 Resources.StateDoorPermanentLock,
                 ACBuiltInIconKeys.DoorClosedLocked,
                 ACProperties.Empty,
                 new[] { ACBuiltInStateTypeCategories.DoorStateLocked }));
 
             states.Add(new ACStateType(
-                "DoorPermanentOpen",
+                DoorStatusId.PermanentOpen,
                 Resources.StateDoorPermanentOpen,
                 ACBuiltInIconKeys.DoorOpenUnlocked,
                 ACProperties.Empty,
                 new[] { ACBuiltInStateTypeCategories.DoorStateOpen }));
 
             states.Add(new ACStateType(
-                "DoorUnknown",
+                DoorStatusId.Unknown,
                 Resources.StateDoorUnknown,
                 ACBuiltInIconKeys.DoorUnknown,
                 ACProperties.Empty,
                 Categories.Empty));
 
             states.Add(new ACStateType(
-                "DoorOpen",
+                DoorStatusId.Opened,
                 Resources.StateDoorOpened,
                 ACBuiltInIconKeys.DoorOpen,
                 ACProperties.Empty,
@@ -236,14 +236,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             List<ACStateType> states = new List<ACStateType>();
 
             states.Add(new ACStateType(
-                "ReaderOnline",
+                ReaderStatusId.Online,
                 Resources.StateReaderOnline,
                 ACBuiltInIconKeys.AccessPoint,
                 ACProperties.Empty,
                 Categories.Empty));
 
             states.Add(new ACStateType(
-                "ReaderOffline",
+                ReaderStatusId.Offline,
                 Resources.StateReaderOffline,
                 ACBuiltInIconKeys.AccessPoint,
                 ACProperties.Empty,
@@ -261,14 +261,14 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             List<ACEventType> events = new List<ACEventType>();
 
             events.Add(new ACEventType(
-                "SystemConnected",
+                EventTypeId.ServerConnected,
                 Resources.EventServerConnected,
                 iconKey: string.Empty,
                 properties: ACProperties.Empty,
                 categories: Categories.Empty)); 
 
             events.Add(new ACEventType(
-                "SystemDisconnected",
+                EventTypeId.ServerDisconnected,
                 Resources.EventServerDisconnected,
                 iconKey: string.Empty,
                 properties: ACProperties.Empty,
@@ -321,7 +321,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 if ( definitions.TryGetValue(key, out def) == false )
                 {
                     string err = $"Failed to find door event with the no.: {key}";
-                    ACUtil.Log( forceLog: false, "ConfigurationManager", err );
+                    ACUtil.Log( forceLog: false, LogLocation.ConfigurationManager, err );
                 }
                 else
                 {
@@ -371,7 +371,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 }
             }
             ACEventType video_verification = new ACEventType(
-                "VideoVerificationRequest",
+                EventTypeId.VideoVerificationRequest,
                 Resources.EventViVRequest,
                 iconKey: string.Empty,
                 properties: ACProperties.Empty,
@@ -391,7 +391,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             List<ACCommandType> commands = new List<ACCommandType>();
 
             commands.Add(new ACCommandType(
-                "OpenOnce",
+                DoorCommandId.OpenOnce,
                 Resources.CommandOpenOnce,
                 ACBuiltInIconKeys.Command,
                 ACProperties.Empty,
@@ -399,7 +399,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 1));
 
             commands.Add(new ACCommandType(
-                "SetPermanentOpen",
+                DoorCommandId.SetPermanentOpenMode,
                 Resources.CommandSetPermanentOpenMode,
                 ACBuiltInIconKeys.Command,
                 ACProperties.Empty,
@@ -407,7 +407,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 2));
 
             commands.Add(new ACCommandType(
-                "SetNormalMode",
+                DoorCommandId.SetNormal,
                 Resources.CommandSetNormalMode,
                 ACBuiltInIconKeys.Command,
                 ACProperties.Empty,
@@ -415,7 +415,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 3));
 
             commands.Add(new ACCommandType(
-                "Lock",
+                DoorCommandId.Lock,
                 Resources.CommandLockDoor,
                 ACBuiltInIconKeys.Command,
                 ACProperties.Empty,
@@ -423,7 +423,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 4));
 
             commands.Add(new ACCommandType(
-                "Unlock",
+                DoorCommandId.Unlock,
                 Resources.CommandUnlockDoor,
                 ACBuiltInIconKeys.Command,
                 ACProperties.Empty,
@@ -442,7 +442,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
             List<ACCommandType> commands = new List<ACCommandType>();
 
             commands.Add(new ACCommandType(
-                            "GrantAccess",
+                            VideoVerificationCommandId.GrantAccess,
                             Resources.CommandViVGrantAccess,
                             ACBuiltInIconKeys.Command,
                             properties: ACProperties.Empty,
@@ -450,7 +450,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                             id: 6));
 
             commands.Add(new ACCommandType(
-                            "DenyAccess",
+                            VideoVerificationCommandId.DenyAccess,
                             Resources.CommandViVDenyAccess,
                             ACBuiltInIconKeys.Command,
                             properties: ACProperties.Empty,
@@ -474,7 +474,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 controllerEvents = GetControllerEventTypes( definitions );
 
                 deviceTypes.Add( new ACServerType(
-                    name: "Server",
+                    name: TypeId.Server,
                     displayName: Resources.ServerTypeName,
                     iconKey: ACBuiltInIconKeys.Server,
                     properties: ACProperties.Empty,
@@ -489,7 +489,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 List<ACStateType> controllerStates = GetControllerStateTypes();
 
                 deviceTypes.Add( new ACUnitType(
-                    name: "DoorController",
+                    name: TypeId.DoorController,
                     displayName: Resources.ControllerTypeName,
                     iconKey: ACBuiltInIconKeys.Controller,
                     properties: ACProperties.Empty,
@@ -507,7 +507,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 List<ACCommandType> indirectCommands = GetViVCommandTypes();
 
                 deviceTypes.Add( new ACUnitType(
-                    name: "Door",
+                    name: TypeId.Door,
                     displayName: Resources.DoorTypeName,
                     iconKey: ACBuiltInIconKeys.Door,
                     properties: ACProperties.Empty,
@@ -523,7 +523,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 List<ACStateType> readerStates = GetReaderStateTypes();
 
                 deviceTypes.Add( new ACUnitType(
-                    name: "AccessPoint",
+                    name: TypeId.AccessPoint,
                     displayName: Resources.ReaderTypeName,
                     iconKey: ACBuiltInIconKeys.AccessPoint,
                     properties: ACProperties.Empty,
