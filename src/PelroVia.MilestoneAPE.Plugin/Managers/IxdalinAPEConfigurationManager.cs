@@ -250,20 +250,17 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             catch (OperationCanceledException)
             {
                 ACUtil.Log(false, LogLocation.ConfigurationManager, "Building configuration canceled by user");
-                var message = Resources.ConfigOperationCanceled;
-                FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
+                FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(Resources.ConfigOperationCanceled));
             }
             catch (System.ServiceModel.Security.SecurityNegotiationException ex)
             {
                 ACUtil.Log(true, LogLocation.ConfigurationManager, "Bad username and password: " + ex);
-                var message = Resources.ConfigInvalidLogin;
-                FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
+                FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(Resources.ConfigInvalidLogin));
             }
             catch (System.ServiceModel.EndpointNotFoundException ex)
             {
                 ACUtil.Log(true, LogLocation.ConfigurationManager, "Failed to connect: " + ex);
-                var message = Resources.ConfigEndpointNotFound;
-                FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(message));
+                FireFetchConfigurationStatusChanged(new ACFetchConfigurationStatusChangedEventArgs(Resources.ConfigEndpointNotFound));
             }
             catch (Exception ex)
             {

@@ -187,7 +187,6 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
     private bool ConnectAPE()
     {
-      string msg;
       try
       {
         if ( m_IsSubscribed )
@@ -213,8 +212,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
       }
       catch ( Exception ex )
       {
-        msg = $"Failed to connect to APE: {ex}";
-        ACUtil.Log( true, LogLocation.ConnectionManager, msg );
+        ACUtil.Log( true, LogLocation.ConnectionManager, $"Failed to connect to APE: {ex}" );
         ReportServerOnlineOffline( false );
 
         m_IsSubscribed = false;

@@ -140,8 +140,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                                             new ACProperty( Resources.CardNo, person.CardNo.ToString( CultureInfo.InvariantCulture ) ),
                                           };
 
-      ACCredentialHolder cred = new ACCredentialHolder( person.PersonId.ToString( CultureInfo.InvariantCulture ), person.DisplayName, description, picture, personProperties );
-      return cred;
+      return new ACCredentialHolder( person.PersonId.ToString( CultureInfo.InvariantCulture ), person.DisplayName, description, picture, personProperties );
     }
 
     #endregion

@@ -108,7 +108,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
 
             if (ev.HeaderInfo.LacNo != 0)
             {
-                properties.Add(new ACProperty(PelroVia.MilestoneAPE.Plugin.Properties.Resources.LacNoProperty, ev.HeaderInfo.LacNo.ToString(CultureInfo.InvariantCulture)));
+                properties.Add(new ACProperty(Resources.LacNoProperty, ev.HeaderInfo.LacNo.ToString(CultureInfo.InvariantCulture)));
             }
 
             ACEvent acEvent = new ACEvent(eventId, eventNo, sourceId, timestamp, formatted, source, actors, affects, properties);
@@ -146,7 +146,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             switch (request.AccessDirection)
             {
                 // get a sample access point that allows the indicated direction
-                case PelroVia.MilestoneAPE.Client.Contracts.Data.ViVAccessDirection.Enter:
+                case ViVAccessDirection.Enter:
                     var accessPoint = door.Children.FirstOrDefault(e => e.ReaderNo % 2 != 0);
                     if (accessPoint != null)
                     {
@@ -154,7 +154,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                     }
                     break;
 
-                case PelroVia.MilestoneAPE.Client.Contracts.Data.ViVAccessDirection.Exit:
+                case ViVAccessDirection.Exit:
                     var accessPoint2 = door.Children.FirstOrDefault(e => e.ReaderNo % 2 == 0);
                     if (accessPoint2 != null)
                     {
@@ -164,7 +164,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             }
 
             DateTime timestamp = request.TimeStamp;
-            string text = PelroVia.MilestoneAPE.Plugin.Properties.Resources.EventViVRequest;
+            string text = Resources.EventViVRequest;
             string formatted = text;
 
             List<string> actors = new List<string> { request.PersonId.ToString(CultureInfo.InvariantCulture) };
@@ -188,7 +188,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             string eventNo = online ? EventTypeId.ServerConnected : EventTypeId.ServerDisconnected;
             string sourceId = m_System.ConfigurationManager.ServerItem.Id;
             DateTime timestamp = DateTime.UtcNow;
-            string text = online ? PelroVia.MilestoneAPE.Plugin.Properties.Resources.EventServerConnected : PelroVia.MilestoneAPE.Plugin.Properties.Resources.EventServerDisconnected;
+            string text = online ? Resources.EventServerConnected : Resources.EventServerDisconnected;
             string formatted = text;
 
             List<string> actors = new List<string>();
@@ -243,11 +243,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
             switch (accessDirection)
             {
                 case ViVAccessDirection.Exit:
-                    return new ACProperty(PelroVia.MilestoneAPE.Plugin.Properties.Resources.ViVDirectionProperty, PelroVia.MilestoneAPE.Plugin.Properties.Resources.ViVDirectionExit);
+                    return new ACProperty(Resources.ViVDirectionProperty, Resources.ViVDirectionExit);
                 case ViVAccessDirection.Enter:
-                    return new ACProperty(PelroVia.MilestoneAPE.Plugin.Properties.Resources.ViVDirectionProperty, PelroVia.MilestoneAPE.Plugin.Properties.Resources.ViVDirectionEntry);
+                    return new ACProperty(Resources.ViVDirectionProperty, Resources.ViVDirectionEntry);
                 default:
-                    return new ACProperty(PelroVia.MilestoneAPE.Plugin.Properties.Resources.ViVDirectionProperty, PelroVia.MilestoneAPE.Plugin.Properties.Resources.ViVDirectionUnknown);
+                    return new ACProperty(Resources.ViVDirectionProperty, Resources.ViVDirectionUnknown);
             }
         }
 

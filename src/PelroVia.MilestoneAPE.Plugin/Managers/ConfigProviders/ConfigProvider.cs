@@ -30,8 +30,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
 
         protected void ReportWorkDone(int workAmount, string workDescription)
         {
-            WorkDoneHandler handler = WorkDone;
-            handler?.Invoke(workAmount, workDescription);
+            WorkDone?.Invoke(workAmount, workDescription);
         }
     }
 }

@@ -189,9 +189,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                 ? Resources.DeviceEntryReaderName
                 : Resources.DeviceExitReaderName;
             string deviceIndex = (readerNo > 2) ? "2" : "1";
-            string readerName = string.Format("{0} {1}", direction, deviceIndex);
-
-            return readerName;
+            return string.Format("{0} {1}", direction, deviceIndex);
         }
 
         private void ReadDevices(IAPEConfigService service,
@@ -244,13 +242,11 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
 
         private ACElement CreateServerElement()
         {
-            var server = new ACServer(m_ServerId,
+            return new ACServer(m_ServerId,
                                       Resources.APEServerName,
                                       ACBuiltInIconKeys.Server,
                                       Definitions.ACProperties.Empty,
                                       TypeId.Server);
-
-            return server;
         }
 
         private static ACElement CreateDoorControllerElement(string doorControllerId,

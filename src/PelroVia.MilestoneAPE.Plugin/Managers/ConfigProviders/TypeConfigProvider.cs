@@ -370,14 +370,12 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
                     }
                 }
             }
-            ACEventType video_verification = new ACEventType(
+            events.Add( new ACEventType(
                 EventTypeId.VideoVerificationRequest,
                 Resources.EventViVRequest,
                 iconKey: string.Empty,
                 properties: ACProperties.Empty,
-                categories: new[] { ACBuiltInEventTypeCategories.AccessRequest });
-
-            events.Add( video_verification );
+                categories: new[] { ACBuiltInEventTypeCategories.AccessRequest } ) );
 
             return events;
         }
@@ -632,14 +630,12 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers.ConfigProviders
 
             string name = definition.Name.Replace( "@", string.Empty );
 
-            ACEventType result = new ACEventType(
+            return new ACEventType(
                 id: definition.EventNo.ToString( CultureInfo.InvariantCulture ),
                 displayName: name,
                 iconKey: iconKey ?? string.Empty,
                 properties: properties ?? ACProperties.Empty,
                 categories: cats);
-
-            return result;
         }
 
         #endregion
