@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PelroVia.MilestoneAPE.Plugin.Tests
 {
-    // J9 door commands and J10 video verification, between the connected plugin and the APE stand-in.
+    // Door commands and video verification, between the connected plugin and the APE stand-in.
     public class CommandTests
     {
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace PelroVia.MilestoneAPE.Plugin.Tests
 {
-    // J3 fetch configuration, J4 apply configuration and J6 states, against the APE stand-in.
+    // Fetching and applying the configuration, and states, against the APE stand-in.
     public class ConfigurationTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PelroVia.MilestoneAPE.Plugin.Tests
 {
-    // J5 connect and disconnect, J12 ping, against the APE stand-in.
+    // Connecting and disconnecting, and the ping, against the APE stand-in.
     public class ConnectionTests
     {
         [Fact]

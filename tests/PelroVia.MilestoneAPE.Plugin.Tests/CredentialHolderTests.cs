@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PelroVia.MilestoneAPE.Plugin.Tests
 {
-    // J11 card holders, looked up at the APE stand-in.
+    // Card holders, looked up at the APE stand-in.
     public class CredentialHolderTests
     {
         private static int Calls(Site site, string call)

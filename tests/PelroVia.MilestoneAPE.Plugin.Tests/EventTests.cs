@@ -4,7 +4,7 @@ using Xunit;
 
 namespace PelroVia.MilestoneAPE.Plugin.Tests
 {
-    // J7 events and J8 status telegrams, pushed by the APE stand-in to the connected plugin.
+    // Events and status telegrams, pushed by the APE stand-in to the connected plugin.
     public class EventTests
     {
         [Fact]

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PelroVia.MilestoneAPE.Plugin.Tests
 {
-    // J1 plugin registration and J2 connection settings, as XProtect calls them.
+    // Plugin registration and the connection settings, as XProtect calls them.
     public class PluginDefinitionTests
     {
         private static ACPlugin InitPlugin()
