@@ -367,7 +367,7 @@ namespace PelroVia.MilestoneAPE.Plugin.Managers
                 return null;
             }
 
-            string formatted = telegram.Substring(telegram.IndexOf('@'));
+            string formatted = telegram.Substring(startOfTelegram);
             if (formatted.Length < 3) // telegram is cut off before the lac number, probably due to an issue with the LAC itself
             {
                 return null;
